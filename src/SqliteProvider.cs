@@ -1091,27 +1091,27 @@ public class SqliteProvider : ProviderBase, iDBProvider
 				ret = "<>";
 				break;
 
-			case ConditionType.Greater:
+			case ConditionType.GreaterThan:
 				ret = ">";
 				break;
 
-			case ConditionType.GreaterOrEqual:
+			case ConditionType.GreaterThanEqualTo:
 				ret = ">=";
 				break;
 
-			case ConditionType.Less:
+			case ConditionType.LessThan:
 				ret = "<";
 				break;
 
-			case ConditionType.LessOrEqual:
+			case ConditionType.LessThanEqualTo:
 				ret = "<=";
 				break;
 
-			case ConditionType.NotIn:
+			case ConditionType.NotInArray:
 				ret = " NOT IN ";
 				break;
 
-			case ConditionType.In:
+			case ConditionType.InArray:
 				ret = " IN ";
 				break;
 
@@ -1129,11 +1129,11 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 			// REGEXP only works when a regexp function is registered on the connection; SQLite
 			// itself provides none.
-			case ConditionType.Regexp:
+			case ConditionType.RegEx:
 				ret = " REGEXP ";
 				break;
 
-			case ConditionType.NotRegexp:
+			case ConditionType.RegExNot:
 				ret = " NOT REGEXP ";
 				break;
 
@@ -1207,11 +1207,11 @@ public class SqliteProvider : ProviderBase, iDBProvider
 	#endregion Extended provider methods
 
 	#region Meta Data for Database
-	public virtual iDBProviderIndexes IndexProvider
+	public virtual iDBProviderIndexHandler IndexProvider
 	{
 		get
 		{
-			return null;
+			return new SqliteTableIndexer(this);
 		}
 	}
 

@@ -184,11 +184,11 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 							// column name of its own.
 							aliasing = uniqueAlias ? UniqueAlias(a) : imdf.Name;
 							switch (mdfc.Conversion) {
-								case FieldConversion.Null:
+								case FieldConversion.IsNull:
 									sql.AppendFormat("({0} IS NULL)", Quote(imdf, true)).Append(" as ").Append(aliasing);
 									selectedFields.Add(aliasing, imdf);
 									break;
-								case FieldConversion.NotNull:
+								case FieldConversion.IsNotNull:
 									sql.AppendFormat("({0} IS NOT NULL)", Quote(imdf, true)).Append(" as ").Append(aliasing);
 									selectedFields.Add(aliasing, imdf);
 									break;
@@ -209,7 +209,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 										sql.AppendFormat("GROUP_CONCAT(distinct {0} separator '{1}')", Quote(imdf, true), ",").Append(" as ").Append(aliasing);
 										selectedFields.Add(aliasing, imdf);
 										break;
-									case FieldAggregation.CountDistinct:
+									case FieldAggregation.DistinctCount:
 										sql.AppendFormat("COUNT(DISTINCT({0}))", Quote(imdf, true)).Append(" as ").Append(aliasing);
 										selectedFields.Add(aliasing, imdf);
 										break;

@@ -1,0 +1,5 @@
+namespace QuaraNo.Orm.Exceptions;
+
+public class DeleteDoesNotSupportJoinExpression() : OrmException("Delete does not support a join expression")
+{
+}

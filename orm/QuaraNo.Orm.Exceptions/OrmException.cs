@@ -1,0 +1,5 @@
+namespace QuaraNo.Orm.Exceptions;
+
+public class OrmException(string message) : Exception(message)
+{
+}

@@ -1,0 +1,5 @@
+namespace QuaraNo.Orm.Exceptions;
+
+public class UnknownConditionTypeException() : OrmException("Unknown condition type")
+{
+}

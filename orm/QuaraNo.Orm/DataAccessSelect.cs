@@ -1,0 +1,8 @@
+namespace QuaraNo.Orm;
+
+/// <summary>
+/// A provider's builder of SELECT commands.
+/// </summary>
+public interface DataAccessSelect
+{
+}

@@ -1,0 +1,13 @@
+namespace QuaraNo.Orm;
+
+public enum FieldAggregation
+{
+	GroupConcat,
+	DistinctCount,
+	Distinct,
+	Count,
+	Sum,
+	Year,
+	Max,
+	Min,
+}

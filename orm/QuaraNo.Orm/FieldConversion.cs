@@ -1,0 +1,8 @@
+namespace QuaraNo.Orm;
+
+public enum FieldConversion
+{
+	IsNull,
+	IsNotNull,
+	Date,
+}

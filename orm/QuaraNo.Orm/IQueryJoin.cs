@@ -1,0 +1,6 @@
+namespace QuaraNo.Orm;
+
+public interface IQueryJoin
+{
+	JoinType Type { get; }
+}

@@ -1,0 +1,5 @@
+namespace QuaraNo.Orm;
+
+public class JoinCollection : List<IQueryJoin>
+{
+}

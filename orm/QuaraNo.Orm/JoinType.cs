@@ -1,0 +1,8 @@
+namespace QuaraNo.Orm;
+
+public enum JoinType
+{
+	Inner,
+	Left,
+	Right,
+}

@@ -1,0 +1,5 @@
+namespace QuaraNo.Orm;
+
+public class MetaDataCollection : List<iMetaDataTable>, iMetaDataCollectionProvider
+{
+}

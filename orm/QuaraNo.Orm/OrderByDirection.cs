@@ -1,0 +1,7 @@
+namespace QuaraNo.Orm;
+
+public enum OrderByDirection
+{
+	Asc,
+	Desc,
+}

@@ -1,0 +1,9 @@
+namespace QuaraNo.Orm;
+
+public enum eJoinCondition
+{
+	Equal,
+	NotEqual,
+	Regexp,
+	NotRegexp,
+}

@@ -1,0 +1,8 @@
+namespace QuaraNo.Orm;
+
+public enum eMetaDataIndexType
+{
+	PK,
+	Unique,
+	Index,
+}
