@@ -171,9 +171,7 @@ public abstract class SqliteCommandBase : ProviderCommandBase
                             }
                             else
                             {
-                                // In the non-alias case the name written is always Column1's
-                                // parent, whichever table was chosen above.
-                                Query.Append(Quote(jt.Column1.Parent)).Append(" ");
+                                Query.Append(Quote(t)).Append(" ");
                             }
 
                             Query.Append("ON ")
