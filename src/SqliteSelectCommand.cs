@@ -146,6 +146,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 					sql.Append(m++ > 0 ? "," : string.Empty).Append(Quote(fld));
 				sql.Append(")");
 				sql.Append(" AS ").Append(Quote(mdcf.Name));
+				selectedFields.Add(mdcf.Name, imdf);
 			}
 			else {
 				if (imdf is MetaDataExpression) {// expression
