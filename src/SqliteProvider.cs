@@ -159,9 +159,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 	public ProviderResult TestConnection()
 	{
 		var ret = new ProviderResult(false);
-		// Connection already returns an open connection, so the Open call below has no effect; a
-		// failure to open surfaces from the Connection getter, outside the try block.
-		using (var conn = Connection)
+		using (var conn = new SqliteConnection(ConnectionString))
 		{
 			try
 			{
@@ -1562,7 +1560,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 			return false;
 		}
 
-		switch(Type.GetTypeCode(sourceField.FieldType))
+		switch(Type.GetTypeCode(sourceField.GetRealType()))
 		{
 			case TypeCode.SByte:
 			case TypeCode.Byte:
@@ -1578,7 +1576,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 			case TypeCode.Empty:
 			case TypeCode.Object:
-				if(sourceField.FieldType == typeof(Guid))
+				if(sourceField.GetRealType() == typeof(Guid))
 				{
 					// Guid columns must have length 40, the VARCHAR(40) that GetSqlFieldDefinition
 					// writes for them.
