@@ -1819,7 +1819,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 				break;
 
 			case TypeCode.Object:
-				if(field.FieldType == typeof(Guid))
+				if(field.GetRealType() == typeof(Guid))
 				{
 					values.Append("VARCHAR(40)");
 				}
