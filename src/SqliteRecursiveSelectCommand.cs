@@ -95,7 +95,7 @@ public class SqliteRecursiveSelectCommand : SqliteCommandBase {
 		ICondition? conditionWithAlias = this.RewriteConditionsToAliasTable(condition, alias);
 		string conditionStr = this.ParseConditionToString(command, conditionWithAlias);
 		if (conditionStr != null && conditionStr.Length > 0) {
-			return $" AND {conditionStr}";
+			return $" AND ({conditionStr})";
 		}
 		return "";
 	}
