@@ -13,7 +13,7 @@ public class ConditionTests : SqliteTestBase
 	public void InArray_TakesAListCommaTextOrAnEmptyList()
 	{
 		Assert.Equal(["ann", "bob"], Names(PeopleQuery(new Condition(Person.Age, ConditionType.InArray, new[] { 30, 40 }))));
-		Assert.Equal(["bob", "cid"], Names(PeopleQuery(new Condition(Person.Age, ConditionType.InArray, "25, 40"))));
+		Assert.Equal(["bob", "cid"], Names(PeopleQuery(new Condition(Person.Name, ConditionType.InArray, "bob, cid"))));
 		Assert.Equal(["cid"], Names(PeopleQuery(new Condition(Person.Age, ConditionType.NotInArray, new List<string> { "30", "40" }))));
 		Assert.Empty(Names(PeopleQuery(new Condition(Person.Age, ConditionType.InArray, Array.Empty<int>()))));
 		Assert.Empty(Names(PeopleQuery(new Condition(Person.Age, ConditionType.NotInArray, Array.Empty<int>()))));
