@@ -1057,7 +1057,7 @@ public abstract class SqliteCommandBase : ProviderCommandBase
         switch (System.Type.GetTypeCode(t))
         {
             case TypeCode.Object:
-                if (t == typeof(iEntityField))
+                if (t.HasInterface(typeof(iEntityField)))
                 {
                     return Quote(((iEntityField)value).Field);
                 }
@@ -1067,15 +1067,12 @@ public abstract class SqliteCommandBase : ProviderCommandBase
                 }
 
                 // Objects that are not fields are bound as formatted text parameters.
-                return AddParameter(command, string.Format("'s{0}'", value, CultureInfo.InvariantCulture));
+                return AddParameter(command, string.Format(CultureInfo.InvariantCulture, "{0}", value));
             case TypeCode.Empty:
             case TypeCode.Char:
             case TypeCode.String:
-                // Strings and chars are wrapped in single quotes and escaped before binding, so
-                // the bound value itself contains those quotes.
-                return AddParameter(command,
-                                    string.Format("'{0}'", value, CultureInfo.InvariantCulture)
-                                        .Escape());
+                // Strings and chars are bound as text; the parameter needs no quotes or escapes.
+                return AddParameter(command, string.Format(CultureInfo.InvariantCulture, "{0}", value));
             default:
                 return AddParameter(command, value);
         }

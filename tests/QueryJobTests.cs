@@ -149,6 +149,20 @@ public class QueryJobTests : SqliteTestBase
 	}
 
 	[Fact]
+	public void Update_BindsTheValuesOfSqlExpressionsAsGiven()
+	{
+		var tag = Guid.NewGuid();
+		var values = new FieldValueCollection(Person.Table);
+		values[Person.Name].Value = new SqlExpression { Items = { new SqlExpression.SqlExpressionConcat(Person.Name, "'s") } };
+		values[Person.Tag].Value = new SqlExpression { Items = { new SqlExpression.SqlExpressionIfNull(new EntityField(Person.Tag), tag) } };
+
+		Assert.True(Provider.Update(Connection, null, PeopleQuery(new Condition(Person.Id, ConditionType.Equal, 2)), values).OK);
+		var bob = Provider.FetchEntity<Person>(Connection, null, PeopleQuery(new Condition(Person.Id, ConditionType.Equal, 2)));
+		Assert.Equal("bob's", bob.Values[Person.Name].Value);
+		Assert.Equal(tag, bob.Values[Person.Tag].Value);
+	}
+
+	[Fact]
 	public void Transactions_CommitKeepsAndRollbackDropsTheChanges()
 	{
 		Provider.TransactionStart(Connection);
@@ -176,6 +190,11 @@ public class QueryJobTests : SqliteTestBase
 		Assert.False(failed.OK);
 		Assert.Equal("update missing set x = 1", failed.Sql);
 		Assert.Contains("no such table", failed.Error);
+	}
+
+	private class EntityField(iMetaDataField metaData) : iEntityField
+	{
+		public iMetaDataField Field => metaData;
 	}
 
 	private class PersonView

@@ -9,12 +9,4 @@ public static class StringExtensions
 	{
 		return text.Split(separator, StringSplitOptions.TrimEntries);
 	}
-
-	/// <summary>
-	/// Doubles single quotes, as an SQL string literal needs.
-	/// </summary>
-	public static string Escape(this string text)
-	{
-		return text.Replace("'", "''");
-	}
 }
