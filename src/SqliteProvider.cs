@@ -195,10 +195,10 @@ public class SqliteProvider : ProviderBase, iDBProvider
 	{
 		int ret = 0;
 
-		var parm = query.Parameters;
-		// The caller's query parameters are reused here, so their field list and ordering are
-		// replaced on that shared object. A constant "1" column is selected so that the inner
-		// query stays valid while carrying no real columns.
+		var parm = query.Parameters with { };
+		// The field list and ordering are replaced on a copy of the caller's query parameters. A
+		// constant "1" column is selected so that the inner query stays valid while carrying no
+		// real columns.
 		parm.Fields = [];
 		var exp = new MetaDataExpression("dummy", "1")
 		{

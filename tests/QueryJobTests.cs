@@ -98,6 +98,10 @@ public class QueryJobTests : SqliteTestBase
 	{
 		Assert.Equal(2, Provider.GetCount(Connection, null, PeopleQuery(new Condition(Person.Active, ConditionType.Equal, true))));
 		Assert.Equal(0, Provider.GetCount(Connection, null, PeopleQuery(new Condition(Person.Name, ConditionType.Equal, "none"))));
+
+		var query = Query.Create(new QueryParameters { Table = Person.Table, Fields = [Person.Name], OrderBy = [new OrderByCollection.StoreOrderBy(Person.Name, OrderByDirection.Desc)] });
+		Assert.Equal(3, Provider.GetCount(Connection, null, query));
+		Assert.Equal(["cid", "bob", "ann"], Provider.FetchData(Connection, query).Select(r => r[Person.Name]));
 	}
 
 	[Fact]

@@ -3,7 +3,7 @@ namespace QuaraNo.Orm;
 /// <summary>
 /// What a query selects, from where, and how. With no fields, every field of the table is selected.
 /// </summary>
-public class QueryParameters
+public record QueryParameters
 {
 	public iMetaDataTable Table { get; set; }
 
