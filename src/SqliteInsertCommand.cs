@@ -38,7 +38,7 @@ public class SqliteInsertCommand : SqliteCommandBase {
 
 			// if field is autoincrement or generated value skip, unless explicit value is given
 			if (!(fld1.PrimaryKey | fld1.Automatically)
-					|| (val1.IsDirty && !IsDataSourceValue(val1))) {
+					|| (val1 != null && val1.IsDirty && !IsDataSourceValue(val1))) {
 
 				// Field and value lists get their separators together so the two lists stay the
 				// same length and in the same order.

@@ -49,6 +49,18 @@ public class EntityJobTests : SqliteTestBase
 	}
 
 	[Fact]
+	public void Insert_TakesValuesWithoutAnEntryForTheKey()
+	{
+		Provider.CreateTableFromMetaData(Connection, Person.Table, true);
+		var person = new Person();
+		person.Values.Remove(person.Values[Person.Id]);
+		person.Values[Person.Name].Value = "ann";
+
+		Assert.True(Provider.Insert(Connection, null, person).OK);
+		Assert.Equal(["ann"], Names(PeopleQuery(new Condition(Person.Id, ConditionType.Equal, 1))));
+	}
+
+	[Fact]
 	public void Insert_ReportsAFailureInItsResult()
 	{
 		var result = Provider.Insert(Connection, null, new Person());
