@@ -841,6 +841,12 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 		var QryBld = new SqliteUpdateCommand(this, query, values);
 		using var cmd = QryBld.BuildCommand();
+		// With no value to set nothing is run, and the result reports success.
+		if(cmd.CommandText.Length == 0)
+		{
+			fixedResult.OK = true;
+			return fixedResult;
+		}
 
 		try
 		{
@@ -979,6 +985,11 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 			var QryBld = new SqliteUpdateCommand(this, query, values);
 			using var cmd = QryBld.BuildCommand();
+			if(cmd.CommandText.Length == 0)
+			{
+				result.OK = true;
+				return;
+			}
 			cmd.Connection = (SqliteConnection)connection;
 			cmd.ApplyTransaction();
 

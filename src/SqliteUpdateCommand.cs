@@ -52,6 +52,10 @@ public class SqliteUpdateCommand : SqliteCommandBase {
 				AddField(cmd, fld, fv, sql);
 			}
 		}
+		// With no value to set no statement is written, and the command text stays empty.
+		if (fldCount == 0) {
+			return cmd;
+		}
 
 		// where conditions
 		expr = this.ParseConditions(cmd, this.Query.Conditions);

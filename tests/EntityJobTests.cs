@@ -96,6 +96,12 @@ public class EntityJobTests : SqliteTestBase
 		Assert.True(result.OK);
 		Assert.Null(result.Sql);
 		Assert.Equal(0, result.AffectedRows);
+
+		ann.Values[Person.Id].Value = 1;
+		Assert.True(Provider.Update(Connection, null, ann).OK);
+		var all = Provider.Update(Connection, null, PeopleQuery(), new FieldValueCollection(Person.Table));
+		Assert.True(all.OK, all.Error);
+		Assert.Equal(0, all.AffectedRows);
 	}
 
 	[Fact]
