@@ -56,8 +56,10 @@ namespace QuaraNo.Orm.Sqlite
 			{
 				throw new OrmNotAllowedToUpdateSchemaException();
 			}
-			// This connection is not disposed here, unlike the one in Drop.
-			return Add(_provider.DbConnection, mdt, index);   
+			using (IDbConnection connection = _provider.DbConnection)
+			{
+				return Add(connection, mdt, index);
+			}
 		}
 
 		public ProviderResult Add(IDbConnection connection, iMetaDataTable mdt, iMetaDataIndex index)

@@ -83,6 +83,11 @@ public class SchemaJobTests : SqliteTestBase
 		Assert.True(Provider.IndexProvider.Drop(Connection, Person.Table, index).OK);
 		Assert.True(Provider.ExecuteQuery(Connection, "insert into person (name, active, kind) values ('ann', 0, 1)").OK);
 		Assert.False(Provider.IndexProvider.Add(Connection, Person.Table, new MetaDataIndex("PRIMARY", eMetaDataIndexType.Index, Person.Id)).OK);
+
+		// The WAL file goes when the last connection to the database is closed.
+		Connection.Dispose();
+		Assert.True(new SqliteTableIndexer(Provider).Add(Person.Table, new MetaDataIndex("ix_age", eMetaDataIndexType.Index, Person.Age)).OK);
+		Assert.False(File.Exists(DbFile + "-wal"));
 	}
 
 	[Fact]
