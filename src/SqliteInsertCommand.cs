@@ -32,13 +32,12 @@ public class SqliteInsertCommand : SqliteCommandBase {
 		sql.AppendFormat("INSERT INTO {0} ", Quote(_table));
 
 		// add provided field values
-		foreach (iMetaDataField fld1 in _table.Cast<iMetaDataField>()) {
-			FieldValue val1 = Values[fld1];
-			object v = val1?.Value;
+		foreach (iMetaDataField field in _table) {
+			FieldValue fieldValue = Values[field];
 
 			// if field is autoincrement or generated value skip, unless explicit value is given
-			if (!(fld1.PrimaryKey | fld1.Automatically)
-					|| (val1 != null && val1.IsDirty && !IsDataSourceValue(val1))) {
+			if (!(field.PrimaryKey | field.Automatically)
+					|| (fieldValue != null && fieldValue.IsDirty && !IsDataSourceValue(fieldValue))) {
 
 				// Field and value lists get their separators together so the two lists stay the
 				// same length and in the same order.
@@ -46,7 +45,7 @@ public class SqliteInsertCommand : SqliteCommandBase {
 					fld.Append(", ");
 					val.Append(", ");
 				}
-				AddField(cmd, fld1, v, fld, val);
+				AddField(cmd, field, fieldValue?.Value, fld, val);
 			}
 		}
 
