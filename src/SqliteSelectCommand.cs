@@ -67,10 +67,10 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 		this._SelectedFields = this.ParseSelectedFields(command, sql, this.Query);
 
 		// An alias table is rendered as the real table followed by its alias name.
-		if (this.Query.Table is MetaDataAliasTable mtda) {
+		if (this.Query.Table is MetaDataAliasTable aliasTable) {
 			sql.Append(" FROM ")
-				.Append(Quote(mtda.AliasedTable)).Append(" ") // add actual table
-				.Append(mtda.Name).Append(" ");
+				.Append(Quote(aliasTable.AliasedTable)).Append(" ") // add actual table
+				.Append(aliasTable.Name).Append(" ");
 		}
 		else
 			sql.Append(" FROM ").Append(Quote(this.Query.Table));
@@ -121,7 +121,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
     /// Query.Table is selected; duplicate fields are selected once.
     /// </summary>
     protected virtual Dictionary<string, iMetaDataField> ParseSelectedFields(SqliteCommand command, StringBuilder sql, Query query) {
-		int a = 0;
+		int counter = 0;
 		string? aliasing = null;
 		bool uniqueAlias = true;
 		// Unique aliases are _fld followed by the counter, e.g. the third column becomes _fld3,
@@ -134,7 +134,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 			fields = new MetaDataFieldCollection(query.Table);
 		}
 		foreach (iMetaDataField imdf in fields.ToList().Distinct()) {
-			if (a++ > 0)
+			if (counter++ > 0)
 				sql.Append(", ");
 
 			if (imdf is MetaDataCoalesceField mdcf) { // coalesce field
@@ -162,7 +162,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 					// expressions are unnamed (_fld0), use counter value to identify column
 					if (String.IsNullOrEmpty(aliasing = mde.Name)) {
 						// failed to allocate an alias name, don't include expression
-						if ((aliasing = this.UniqueAlias(a)) == null)
+						if ((aliasing = this.UniqueAlias(counter)) == null)
 							continue;
 					}
 
@@ -183,7 +183,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 							MetaDataFieldWithConversion mdfc = (MetaDataFieldWithConversion)imdf;
 							// Converted columns carry an alias because the computed value has no
 							// column name of its own.
-							aliasing = uniqueAlias ? UniqueAlias(a) : imdf.Name;
+							aliasing = uniqueAlias ? UniqueAlias(counter) : imdf.Name;
 							switch (mdfc.Conversion) {
 								case FieldConversion.IsNull:
 									sql.AppendFormat("({0} IS NULL)", Quote(imdf, true)).Append(" as ").Append(aliasing);
@@ -204,10 +204,10 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 						else {
 							if (imdf is MetaDataFieldWithAggregation) { // aggregation
 								MetaDataFieldWithAggregation mdfa = (MetaDataFieldWithAggregation)imdf;
-								aliasing = uniqueAlias ? UniqueAlias(a) : imdf.Name;
+								aliasing = uniqueAlias ? UniqueAlias(counter) : imdf.Name;
 								switch (mdfa.Aggregation) {
 									case FieldAggregation.GroupConcat:
-										sql.AppendFormat("GROUP_CONCAT(distinct {0} separator '{1}')", Quote(imdf, true), ",").Append(" as ").Append(aliasing);
+										sql.AppendFormat("GROUP_CONCAT(distinct {0} separator '{1}')", Quote(imdf, true), GroupConcatSeparator).Append(" as ").Append(aliasing);
 										selectedFields.Add(aliasing, imdf);
 										break;
 									case FieldAggregation.DistinctCount:
@@ -261,7 +261,7 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 									// been added.
 									if (imdf != null) { // default to regular field
 										if (uniqueAlias)
-											aliasing = UniqueAlias(a);
+											aliasing = UniqueAlias(counter);
 										else
 											aliasing = imdf.Name;
 										sql.Append(Quote(imdf, true)).Append(" as ").Append(aliasing);
@@ -284,12 +284,12 @@ public class SqliteSelectCommand : SqliteCommandBase, DataAccessSelect {
 		return string.Format("_fld{0}", counter);
 	}
 
-	protected virtual string? ParseInlineCondition(SqliteCommand cm, ICondition condition) {
+	protected virtual string? ParseInlineCondition(SqliteCommand command, ICondition condition) {
 		if (condition is ConditionMatch) {
-			return base.ParseMatchCondition(cm, (ConditionMatch)condition, true);
+			return base.ParseMatchCondition(command, (ConditionMatch)condition, true);
 		}
 
-		return base.ParseConditions(cm, new ConditionCollection(condition));
+		return base.ParseConditions(command, new ConditionCollection(condition));
 	}
 
 }
