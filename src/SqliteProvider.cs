@@ -214,7 +214,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 		// The built select is wrapped as a subquery so that joins and conditions apply exactly as
 		// in the normal fetch. For example, "select 1 ... where x=$p0" becomes "select count(*)
 		// from (select 1 ... where x=$p0) tmpcntquery".
-		cmd.CommandText = $"select count(*) from ({cmd.CommandText}) {"tmpcntquery"}";
+		cmd.CommandText = $"select count(*) from ({cmd.CommandText}) tmpcntquery";
 		if(nquery.SqlDebug || Settings.DebugSql)
 		{
 			DebugCommand(cmd);
@@ -658,7 +658,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 		// Commit needs a transaction already started on this same connection through
 		// TransactionStart; without one, the lookup yields null and the method throws.
-		var trans = (DbTransaction)(conn as SqliteConnection).GetConnectionTransaction();
+		var trans = (conn as SqliteConnection).GetConnectionTransaction();
 		if(trans == null)
 		{
 			throw new Exception("No transaction available");
@@ -685,7 +685,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 		// Rollback uses the same lookup as commit; the exception text above mentions commit even
 		// though this is the rollback path.
-		var trans = (DbTransaction)(conn as SqliteConnection).GetConnectionTransaction();
+		var trans = (conn as SqliteConnection).GetConnectionTransaction();
 		if(trans == null)
 		{
 			throw new Exception("No transaction available");
