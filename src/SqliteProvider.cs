@@ -635,13 +635,13 @@ public class SqliteProvider : ProviderBase, iDBProvider
 		{
 			conn.Open();
 		}
-		var trans = (conn as SqliteConnection);
+		var connection = conn as SqliteConnection;
 
 		// The transaction is started on the connection and not returned; commit and rollback look
 		// it up again from the connection. The method returns the connection itself.
-		trans.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
+		connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
 
-		return trans;
+		return connection;
 	}
 
 	/// <summary>
@@ -713,7 +713,7 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 	public ProviderResult ExecuteQuery(IDbConnection conn, string sql, Dictionary<string, object> parameters)
 	{
-		var box = new ProviderResult(false);
+		var result = new ProviderResult(false);
 
 		// The command is created outside the try block so that its text is still available for the
 		// result when execution fails.
@@ -746,18 +746,18 @@ public class SqliteProvider : ProviderBase, iDBProvider
 			cmd.ExecuteNonQuery();
 
 			// Errors are returned in the result instead of thrown, so callers have to check OK.
-			box.Set(true);
+			result.Set(true);
 		}
 		// Error
 		catch(Exception e)
 		{
 			Logger?.LogError(e, "{Message}", e.Message);
-			box.Ex = e;
-			box.OK = false;
-			box.Error = e.Message;
-			box.Sql = cmd.CommandText;
+			result.Ex = e;
+			result.OK = false;
+			result.Error = e.Message;
+			result.Sql = cmd.CommandText;
 		}
-		return box;
+		return result;
 	}
 
 	public DateTime TableModifiedDateTime(IDbConnection connection, iMetaDataTable MetaData)
@@ -778,11 +778,11 @@ public class SqliteProvider : ProviderBase, iDBProvider
 
 			// Only the index with the fixed "ix_lastmod" name is used, and its first column is
 			// taken as the modification timestamp.
-			var fixedIndexNames = SqliteTableIndexer.NormalizeIndexName(MetaData, "ix_lastmod");
+			var fixedIndexName = SqliteTableIndexer.NormalizeIndexName(MetaData, "ix_lastmod");
 			if(MetaData.Indexes.Count > 0)
 			{
 				// the index should use the indexprovider on the connection instead, for now we create our own hardcoded
-				iMetaDataIndex index = MetaData.Indexes[fixedIndexNames];
+				iMetaDataIndex index = MetaData.Indexes[fixedIndexName];
 				if(index != null && index.Count > 0)
 				{
 					cmd.CommandText = $"SELECT MAX(`{index.List[0].Name}`) as fixeddt FROM `{MetaData.Name}`";
@@ -837,15 +837,15 @@ public class SqliteProvider : ProviderBase, iDBProvider
 		Query query,
 		FieldValueCollection values)
 	{
-		ProviderResult fixedResult = new(false);
+		ProviderResult result = new(false);
 
 		var QryBld = new SqliteUpdateCommand(this, query, values);
 		using var cmd = QryBld.BuildCommand();
 		// With no value to set nothing is run, and the result reports success.
 		if(cmd.CommandText.Length == 0)
 		{
-			fixedResult.OK = true;
-			return fixedResult;
+			result.OK = true;
+			return result;
 		}
 
 		try
@@ -862,9 +862,9 @@ public class SqliteProvider : ProviderBase, iDBProvider
 			{
 				connection.Open();
 			}
-			fixedResult.AffectedRows = cmd.ExecuteNonQuery();
+			result.AffectedRows = cmd.ExecuteNonQuery();
 
-			fixedResult.OK = true;
+			result.OK = true;
 			// The table's update time is set after a successful statement even when no rows were
 			// affected.
 			query.Table.SetLastUpdateTime();
@@ -873,10 +873,10 @@ public class SqliteProvider : ProviderBase, iDBProvider
 		catch(Exception e)
 		{
 			Logger?.LogError(e, "{Message}", e.Message);
-			fixedResult.Set(e);
-			fixedResult.Sql = cmd.CommandText;
+			result.Set(e);
+			result.Sql = cmd.CommandText;
 		}
-		return fixedResult;
+		return result;
 	}
 
 	/// <summary>
@@ -907,15 +907,15 @@ public class SqliteProvider : ProviderBase, iDBProvider
 	/// </summary>
 	private ProviderResult Delete(IDbConnection connection, QueryCommandTimeout commandTimeout, iMetaDataTable metaDataTable, ConditionCollection conditions, bool debug)
 	{
-		ProviderResult fixedResult = new(false);
+		ProviderResult result = new(false);
 		QueryParameters parms = new()
 		{
 			Table = metaDataTable,
 			Conditions = conditions
 		};
-		var yquery = Query.Create(parms);
+		var query = Query.Create(parms);
 
-		var QryBld = new SqliteDeleteCommand(yquery);
+		var QryBld = new SqliteDeleteCommand(query);
 		using var cmd = QryBld.BuildCommand();
 
 		try
@@ -934,20 +934,20 @@ public class SqliteProvider : ProviderBase, iDBProvider
 			{
 				connection.Open();
 			}
-			fixedResult.AffectedRows = cmd.ExecuteNonQuery();
+			result.AffectedRows = cmd.ExecuteNonQuery();
 
-			fixedResult.OK = true;
+			result.OK = true;
 			metaDataTable.SetLastUpdateTime();
 		}
 		catch(Exception e)
 		{
 			Logger?.LogError(e, "{Message}", e.Message);
 
-			fixedResult.Set(e);
-			fixedResult.Sql = cmd.CommandText;
+			result.Set(e);
+			result.Sql = cmd.CommandText;
 		}
 
-		return fixedResult;
+		return result;
 	}
 	#endregion CRUD
 
@@ -1346,14 +1346,14 @@ public class SqliteProvider : ProviderBase, iDBProvider
 			}
 			var fieldName = InformationSchemaColumn["name"];
 			var fieldType = InformationSchemaColumn["type"];
-			var fieldIsNull = InformationSchemaColumn["notnull"];
-			var fieldIsPrimay = InformationSchemaColumn["pk"];
+			var fieldNotNull = InformationSchemaColumn["notnull"];
+			var fieldIsPrimary = InformationSchemaColumn["pk"];
 			foreach(var row in result)
 			{
 				var field = new MetaDataField(row[fieldName].ToString(), typeof(string))
 				{
-					NotNull = row[fieldIsNull].To<bool>(),
-					PrimaryKey = row[fieldIsPrimay].To<bool>()
+					NotNull = row[fieldNotNull].To<bool>(),
+					PrimaryKey = row[fieldIsPrimary].To<bool>()
 				};
 
 				SetFieldType(field, row[fieldType].ToString(), row[fieldType].ToString());
@@ -1788,9 +1788,9 @@ public class SqliteProvider : ProviderBase, iDBProvider
 		var values = new StringBuilder();
 		// Nullable types are resolved to their underlying type; the null constraint comes only
 		// from NotNull, not from the CLR type.
-		var isn = field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(Nullable<>);
+		var isNullable = field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(Nullable<>);
 		var isnumeric = false;
-		switch(isn ? Type.GetTypeCode(field.FieldType.GenericTypeArguments[0]) : Type.GetTypeCode(field.FieldType))
+		switch(isNullable ? Type.GetTypeCode(field.FieldType.GenericTypeArguments[0]) : Type.GetTypeCode(field.FieldType))
 		{
 			case TypeCode.String:
 				// for sqlite everything is varchar
