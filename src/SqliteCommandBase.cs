@@ -322,8 +322,7 @@ public abstract class SqliteCommandBase : ProviderCommandBase
                     break;
 
                 default:
-                    string paramName1 = AddParameter(command, item);
-                    query.Append(paramName1);
+                    query.Append(AddParameter(command, item));
                     break;
             }
         }
@@ -731,7 +730,7 @@ public abstract class SqliteCommandBase : ProviderCommandBase
         StringBuilder sbQuery = new StringBuilder();
 
         iMetaDataField mdf = qi.MetaDataField;
-        string snQuotedFieldName, tmp;
+        string format, tmp;
         bool addValue = qi.ConditionNeedsAdditionalValue(qi.ConditionType);
         // When the condition compares against another field, both sides are written as qualified
         // column names and no parameter is added.
@@ -765,9 +764,9 @@ public abstract class SqliteCommandBase : ProviderCommandBase
             {
                 // A FieldFormat on a Condition receives "table.field" unquoted as argument {0};
                 // the format string itself must supply any quoting.
-                if ((qi is Condition) && ((snQuotedFieldName = ((Condition)qi).FieldFormat) != null))
+                if ((qi is Condition) && ((format = ((Condition)qi).FieldFormat) != null))
                 {
-                    sbQuery.Append(string.Format(snQuotedFieldName, string.Format("{0}.{1}", mdf.Parent.Name, mdf.Name)))
+                    sbQuery.Append(string.Format(format, string.Format("{0}.{1}", mdf.Parent.Name, mdf.Name)))
                             .Append(ConditionTypeToString(qi.ConditionType));
                 }
                 else if (mdf is MetaDataFieldWithAggregation)
@@ -849,9 +848,9 @@ public abstract class SqliteCommandBase : ProviderCommandBase
                     tmp = AddParameter(command, mdf, qi.Value);
                     // ValueFormat wraps the parameter name as {0}, for example a format
                     // "lower({0})" gives "lower($par3)".
-                    if ((qi is Condition) && ((snQuotedFieldName = ((Condition)qi).ValueFormat) != null))
+                    if ((qi is Condition) && ((format = ((Condition)qi).ValueFormat) != null))
                     {
-                        sbQuery.Append(string.Format(snQuotedFieldName, tmp));
+                        sbQuery.Append(string.Format(format, tmp));
                     }
                     else
                     {
