@@ -38,7 +38,7 @@ public static class SqliteDBReaderExtensions {
 			var nullableType = fieldType.NormalizeFieldType();
 			switch (Type.GetTypeCode(nullableType)) {
 				case TypeCode.DateTime: {
-						var whackDate = DateTime.MinValue;
+						var parsedDate = DateTime.MinValue;
 						var fromType = value.GetType().NormalizeFieldType();
 						switch (Type.GetTypeCode(fromType)) {
 							case TypeCode.Int64:
@@ -46,9 +46,9 @@ public static class SqliteDBReaderExtensions {
 								// An integer date is read as the digits yyyyMMddHHmmss in local
 								// time, e.g. 20240131235959 gives 31 Jan 2024 23:59:59; if it
 								// cannot be parsed, null is returned.
-								if (!DateTime.TryParseExact(value.ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out whackDate))
+								if (!DateTime.TryParseExact(value.ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out parsedDate))
 									return null;
-								value = whackDate;
+								value = parsedDate;
 								break;
 							case TypeCode.DateTime: {
 									var date = (DateTime)value;
@@ -57,7 +57,7 @@ public static class SqliteDBReaderExtensions {
 										case DateTimeKind.Unspecified:
 											// Utc and Unspecified values are relabelled as Local
 											// without shifting the clock time.
-											value = DateTime.SpecifyKind((DateTime)value, DateTimeKind.Local);
+											value = DateTime.SpecifyKind(date, DateTimeKind.Local);
                                             break;
                                     }
                                 }
