@@ -105,8 +105,7 @@ public class SqliteRecursiveSelectCommand : SqliteCommandBase {
 			return this.ParseConditions(command, col);
 		else {
 			if (conditions != null) {
-				ICondition c = conditions;
-				return this.ParseCondition(command, c);
+				return this.ParseCondition(command, conditions);
 			}
 			else
 				return null;
